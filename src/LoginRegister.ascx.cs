@@ -55,7 +55,6 @@ public partial class Controls_LoginRegister : System.Web.UI.UserControl
                         Account user = db.Accounts.FirstOrDefault(u => u.email == FBData["email"]);
                         if (user != null && !user.provider && isAdmin(FBData["email"]) != true)
                         {
-                            Session.Add("petlog", user.id);
                             FacebookUser fbUser = db.FacebookUsers.FirstOrDefault(u => u.accountid == user.id);
                             if (fbUser == null)
                             {
@@ -80,6 +79,7 @@ public partial class Controls_LoginRegister : System.Web.UI.UserControl
                             {
                                 Membership.CreateUser(user.id.ToString(), user.id.ToString());
                             }
+                            Session.Add("petlog", user.id);
                             Response.Cookies.Remove(FormsAuthentication.FormsCookieName);
                             FormsAuthentication.SetAuthCookie(user.id.ToString(), true);
                             System.Web.HttpCookie authCookie = System.Web.Security.FormsAuthentication.GetAuthCookie(user.id.ToString(), true);
@@ -87,7 +87,7 @@ public partial class Controls_LoginRegister : System.Web.UI.UserControl
                             Response.Cookies.Add(authCookie);
                             Response.Redirect(Request.RawUrl);
                         }
-                        else
+                        else if (user == null)
                         {
                             FacebookUser fbUser = new FacebookUser();
                             fbUser.uid = FBData["id"];

@@ -120,6 +120,8 @@ public class SiteTests : IClassFixture<Site>
     {
         NewAccount(true, true);
         Assert.Contains("Logged in: <", new Browser().LogIn(email, "secret1"));
+        Assert.Contains("Logged in: <", new Browser().Facebook(email));
+        Assert.Equal(1, Site.Sql("SELECT COUNT(*) FROM Account WHERE email = @p0", email));
     }
 
     [Fact]
