@@ -40,7 +40,7 @@ public partial class Controls_LoginRegister : System.Web.UI.UserControl
             Request.Params["__EVENTARGUMENT"].Contains("\"email\":") &&
             Request.Params["__EVENTARGUMENT"].Contains("\"accessToken\":"))
         {
-            string data = Request.Params["__EVENTARGUMENT"].ToString(); //Recuperates the Data through the Facebook login method
+            string data = Request.Params["__EVENTARGUMENT"]; //Recuperates the Data through the Facebook login method
             try
             {
                 //Deserializing the json format of Facebook into the Dictionary
@@ -148,7 +148,7 @@ public partial class Controls_LoginRegister : System.Web.UI.UserControl
     {
         PetService api = new PetService();
 
-        LoginCreateResult r = api.Login(TextBoxEmail.Text.Trim(), TextBoxPassword.Text.ToString());
+        LoginCreateResult r = api.Login(TextBoxEmail.Text.Trim(), TextBoxPassword.Text);
         if(r.errormsg!=null)
         {
             loginInfo.Text = r.errormsg;
@@ -157,7 +157,7 @@ public partial class Controls_LoginRegister : System.Web.UI.UserControl
         {
             using (PetDataContext db = new PetDataContext())
             {
-                Account user = db.Accounts.FirstOrDefault(u => u.email == TextBoxEmail.Text.Trim() && u.password == TextBoxPassword.Text.ToString());
+                Account user = db.Accounts.FirstOrDefault(u => u.email == TextBoxEmail.Text.Trim() && u.password == TextBoxPassword.Text);
                 if (user != null && !user.provider && isAdmin(TextBoxEmail.Text.Trim())!=true)
                 {
                     Session.Add("petlog", r.id);
